@@ -1,0 +1,37 @@
+namespace Siemens.Automation.TcGateway.BusinessLogic
+{
+    /// <summary>
+    /// Stores used library revision details.
+    /// </summary>
+    internal struct UsedLibraryDetails:IUsedLibraryDetails
+    {
+        #region IUsedLibraryDetails Members
+
+        /// <summary>
+        /// Gets or sets the Item ID of the library.
+        /// </summary>
+        /// <value>
+        /// The library item id.
+        /// </value>
+        string IUsedLibraryDetails.ItemId { get; set; }
+
+        /// <summary>
+        /// Gets or sets the revision id of the used library.
+        /// </summary>
+        /// <value>
+        /// The revision id.
+        /// </value>
+        string IUsedLibraryDetails.Revision { get; set; } 
+        
+        /// <summary>
+        /// Gets or sets the display name of the library.
+        /// </summary>
+        /// <value>
+        /// The display name of the library.
+        /// </value>
+        string IUsedLibraryDetails.DisplayName { get; set; }
+
+        #endregion
+    }
+
+}
