@@ -13,7 +13,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         /// <value>
         /// The library item id.
         /// </value>
-        string IUsedLibraryDetails.ItemId { get; set; }
+        public string ItemId { get; set; }
 
         /// <summary>
         /// Gets or sets the revision id of the used library.
@@ -21,7 +21,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         /// <value>
         /// The revision id.
         /// </value>
-        string IUsedLibraryDetails.Revision { get; set; } 
+        public string Revision { get; set; } 
         
         /// <summary>
         /// Gets or sets the display name of the library.
@@ -29,7 +29,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         /// <value>
         /// The display name of the library.
         /// </value>
-        string IUsedLibraryDetails.DisplayName { get; set; }
+        public string DisplayName { get; set; }
 
         #endregion
     }
