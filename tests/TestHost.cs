@@ -106,6 +106,34 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
             return new TcGatewayObject { ItemId = itemId, RevisionId = revisionId, Type = type, TeamcenterType = type == VersionedObjectType.Project ? "T4TiaProject" : "T4TiaLibrary" };
         }
 
+        public static string StarterFilePath(ICoreObject root)
+        {
+            return Directory.GetFiles(root.Persistence.ProjectPath, root.Name + ".a*")[0];
+        }
+
+        /// <summary>
+        /// Puts a project or library under version control as the host's dialogs do: item id from
+        /// the server, pre-check, pre-operation, creation, then the version information written onto it.
+        /// </summary>
+        public static IVersionInformation CreateItem(ICommandTarget businessLogic, ICoreObject root, VersionedObjectType type = VersionedObjectType.Project, List<ITcAdditionalProperties> properties = null)
+        {
+            var gatewayObject = GatewayObject(null, null, type);
+            gatewayObject.Name = root.Name;
+            gatewayObject.AdditionalProperties = properties;
+            var ids = (Dictionary<string, string>)Execute(businessLogic, "TcGateway.BL.BlAssignItemAndRevision", new object[] { "TeamcenterType", gatewayObject.TeamcenterType }).ReturnValue;
+            gatewayObject.ItemId = ids["ItemId"];
+            gatewayObject.RevisionId = ids["RevisionId"];
+            var check = Execute(businessLogic, "TcGateway.BL.PreCreateItemCheck", new object[] { "ItemId", gatewayObject.ItemId, "RevisionId", gatewayObject.RevisionId,
+                "SourceObjectPath", StarterFilePath(root), "TcCacheCompletePath", Path.Combine(root.Persistence.ProjectPath, gatewayObject.ItemId) });
+            Assert.Equal(CommandReturnCodes.OK, check.ReturnCode);
+            Assert.Equal(CommandReturnCodes.OK, Execute(businessLogic, "TcGateway.BL.PreCreateItemOperation", new object[] { "SourceObject", root }).ReturnCode);
+            var created = Execute(businessLogic, "TcGateway.BL.CreateItem", new object[] { "TcGatewayObject", gatewayObject }, root);
+            Assert.Equal(CommandReturnCodes.OK, created.ReturnCode);
+            var versionInformation = (IVersionInformation)created.ReturnValue;
+            Assert.Equal(true, Execute(businessLogic, "TcGateway.BL.SetExpando", new object[] { "VersionInformation", versionInformation }, root).ReturnValue);
+            return versionInformation;
+        }
+
         public void Dispose()
         {
             Directory.Delete(CacheLocation, true);
