@@ -111,7 +111,7 @@ namespace Siemens.Automation.CommonServices
         public CommandResult Execute(ICommand command)
         {
             var result = new CommandResult { ReturnCode = CommandReturnCodes.Success };
-            var projectManager = (ProjectManager)WorkingContext.DlcManager.Load("Siemens.Automation.CommonServices.ProjectManager");
+            var projectManager = new ProjectManager();
             switch (command.CommandID)
             {
                 case "Common.ArchiveProject":
