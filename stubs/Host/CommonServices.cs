@@ -292,30 +292,19 @@ namespace Siemens.Automation.CommonServices.ProgressService
     }
 
     /// <summary>
-    /// Shows nothing; it keeps the caption of the progress that is open, if any.
+    /// Shows nothing: a progress is a scope that ends when disposed.
     /// </summary>
     public class ProgressServiceDlc : AbstractDlc, IProgressService
     {
-        public string OpenProgressCaption { get; private set; }
-
         public IDisposable BeginProgress(BeginProgressParameters parameters)
         {
-            OpenProgressCaption = parameters.Caption;
-            return new ProgressScope(this);
+            return new ProgressScope();
         }
 
         private class ProgressScope : IDisposable
         {
-            private readonly ProgressServiceDlc m_Owner;
-
-            public ProgressScope(ProgressServiceDlc owner)
-            {
-                m_Owner = owner;
-            }
-
             public void Dispose()
             {
-                m_Owner.OpenProgressCaption = null;
             }
         }
     }
