@@ -244,8 +244,10 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
 
             if (this.IsTcAware(environmentRootObject))
             {
-                // Calling this twice on an aware root adds the handlers twice, because nothing
-                // here checks for an existing subscription.
+                // Removing before adding keeps a second call on an aware root from adding the
+                // handlers twice.
+                this.m_LibraryServiceEvents.TypeVersionCopied -= this.OnLibraryVersionCopied;
+                this.m_LibraryServiceEvents.TypeVersionDeleted -= this.OnLibraryVersionDeleted;
                 this.m_LibraryServiceEvents.TypeVersionCopied += this.OnLibraryVersionCopied;
                 this.m_LibraryServiceEvents.TypeVersionDeleted += this.OnLibraryVersionDeleted;
             }

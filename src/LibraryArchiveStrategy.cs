@@ -69,7 +69,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             // Directory.Delete without the recursive flag removes only an empty folder and throws
             // IOException if the folder has content. The caller Unzip catches that exception and
             // reports failure.
-            if (Directory.GetParent(targetPath).Exists)
+            if (Directory.Exists(targetPath))
             {
                 Directory.Delete(targetPath);
             }

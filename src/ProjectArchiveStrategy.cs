@@ -63,7 +63,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             string commandId = "Common.RetrieveProject";
             // The folder at targetPath is removed before retrieving. Because the delete is not
             // recursive, it succeeds only when that folder is empty.
-            if (Directory.GetParent(targetPath).Exists)
+            if (Directory.Exists(targetPath))
             {
                 Directory.Delete(targetPath);
             }

@@ -513,6 +513,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                 if (command.CommandID == "TcGateway.BL.Connect" || command.CommandID == "TcGateway.BL.GetConnectionString" ||
                     command.CommandID == "TcGateway.BL.Disconnect" || command.CommandID == "TcGateway.BL.SetExpando" ||
                     command.CommandID == "TcGateway.BL.CreateItem" || command.CommandID == "TcGateway.BL.BlGetFolderHierarchy" ||
+                    command.CommandID == "TcGateway.BL.CreateRevision" ||
                     command.CommandID == "TcGateway.BL.TeamcenterUserProjects" || command.CommandID == "TcGateway.BL.BlAssignItemAndRevision" ||
                     command.CommandID == "TcGateway.BL.CreateVersion" || command.CommandID == "TcGateway.BL.CheckOut" ||
                     command.CommandID == "TcGateway.BL.GetNextRevisionId" || command.CommandID == "TcGateway.BL.BlValidateCheckOutPreRequisites" ||
@@ -684,8 +685,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                 var connectionParameters = command.Arguments["ConnectionString"] as Dictionary<string, string>;
                 var securePassword = command.Arguments["SecurePassword"] as SecureString;
 
-                ((IBusinessLogicConnectionHandler)this).Connect(connectionParameters, securePassword);
-                commandResult.ReturnValue = true;
+                commandResult.ReturnValue = ((IBusinessLogicConnectionHandler)this).Connect(connectionParameters, securePassword);
                 commandResult.ReturnCode = CommandReturnCodes.Handled;
             }
             catch (AdapterException exception)
@@ -920,9 +920,9 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             // CheckIsCheckOutByDifferentUser is returned as is.
             if (commandResult.ReturnCode != CommandReturnCodes.HandledWithError)
             {
-                // An unsaved in-memory change means a local edit exists, so the local copy cannot
-                // be treated as current.
-                if (!versionedCoreObject.Persistence.IsModified)
+                // An object held by another user, or an unsaved in-memory change (a local edit),
+                // means the local copy cannot be treated as current.
+                if (!(bool)commandResult.ReturnValue && !versionedCoreObject.Persistence.IsModified)
                 {
                     if (m_CoreObjectUtil == null)
                     {

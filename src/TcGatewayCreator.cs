@@ -91,9 +91,10 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                 // The cast assumes AdapterException derives from RecoverableException.
                 commandResult.Exception = (RecoverableException)adapterException;
             }
-            catch (TcGatewayRecoverableException)
+            catch (TcGatewayRecoverableException ex)
             {
                 commandResult.ReturnCode = CommandReturnCodes.FatalError;
+                commandResult.Exception = ex;
             }
             return commandResult;
         }

@@ -107,8 +107,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         public List<ITcAdditionalProperties> GetCachedRevisionMappingProperties(string gatewayType)
         {
             // Only Revision and InfoRevision levels are kept; Item and InfoItem entries are
-            // dropped. Unlike the item variant, a null list or null entry in the cache is not
-            // guarded here.
+            // dropped. As in the item variant, a null list gives null and null entries are skipped.
             if (null == m_MappingPropertiesForAllTypes)
             {
                 return null;
@@ -117,9 +116,9 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             // Get additional properties based on gateway type.
             return m_MappingPropertiesForAllTypes.ContainsKey(gatewayType)
                 ? m_MappingPropertiesForAllTypes[gatewayType]
-                    .Where(additionalProperty =>
-                                    additionalProperty.PropertyMappingLevel == TcPropertyMappingLevel.Revision ||
-                                    additionalProperty.PropertyMappingLevel == TcPropertyMappingLevel.InfoRevision).ToList()
+                    ?.Where(additionalProperty => additionalProperty != null &&
+                                    (additionalProperty.PropertyMappingLevel == TcPropertyMappingLevel.Revision ||
+                                    additionalProperty.PropertyMappingLevel == TcPropertyMappingLevel.InfoRevision)).ToList()
                 : null;
         }
 

@@ -50,7 +50,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             }
             
             // This starts empty so the finally block always has a value. If an exception occurs
-            // before it is assigned, DirectoryInfo rejects the empty path in the finally block.
+            // before it is assigned, the finally block has no folder to delete.
             string destinationPath=string.Empty;
 
             try
@@ -110,10 +110,13 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             finally
             {
                 // Delete the GUID folder under TC project folder
-                DirectoryInfo directoryInfo = new DirectoryInfo(destinationPath);
-                // The delete is recursive, so the whole random number folder and any leftovers are
-                // removed, whether the method succeeded or not.
-                directoryInfo.Delete(true);
+                if (!string.IsNullOrEmpty(destinationPath))
+                {
+                    DirectoryInfo directoryInfo = new DirectoryInfo(destinationPath);
+                    // The delete is recursive, so the whole random number folder and any leftovers
+                    // are removed, whether the method succeeded or not.
+                    directoryInfo.Delete(true);
+                }
             }
         }
 

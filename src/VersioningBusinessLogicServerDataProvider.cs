@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Siemens.Automation.TcGateway.Basic;
 
 namespace Siemens.Automation.TcGateway.BusinessLogic
@@ -41,8 +42,8 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         }
 
         /// <summary>
-        /// Adds every cached Teamcenter type and subtype of the search type to the caller's list
-        /// before searching, so the passed parameters are changed in place.
+        /// Adds each cached Teamcenter type and subtype of the search type that the caller's list
+        /// lacks before searching, so the passed parameters are changed in place.
         /// </summary>
         public List<ITcGatewayObject> GetSearchResult(ITcGatewaySearchParams searchParams)
         {
@@ -55,9 +56,8 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             {
                 searchParams.TeamcenterTypes = new List<string>();
             }
-            // Calling twice with the same parameters appends the types again, giving duplicates in
-            // the list.
-            searchParams.TeamcenterTypes.AddRange(TcPropertiesCacheManager.GetInstance(this).GetCachedTypeAndSubTypes(searchParams.Type).Keys);
+            // Only types not yet in the list are appended, so reusing the parameters adds no duplicates.
+            searchParams.TeamcenterTypes.AddRange(TcPropertiesCacheManager.GetInstance(this).GetCachedTypeAndSubTypes(searchParams.Type).Keys.Except(searchParams.TeamcenterTypes).ToList());
             return m_TcGatewayAdapter.GetSearchResult(searchParams);
         }
 

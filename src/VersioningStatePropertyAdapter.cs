@@ -72,12 +72,13 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         }
 
         /// <summary>
-        /// Only changes made during undo raise a refresh; the cached state is not reread here.
+        /// Only changes made during undo reread the cached state and raise a refresh.
         /// </summary>
         private void OnCoreObjectChange(object sender, ObjectChangedEventArgs e)
         {
             if (e.CreatedDuringUndo)
             {
+                m_VersioningState = GetVersioningState(m_CoreObject);
                 FirePropertyChangedEvent();
             }
         }

@@ -1,5 +1,7 @@
+using System;
 using System.IO;
 using System.Linq;
+using Siemens.Automation.Basics;
 using Siemens.Automation.CommonServices;
 using Siemens.Automation.ObjectFrame;
 using Siemens.Automation.TcGateway.Basic;
@@ -19,7 +21,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
         {
             using (var host = new TestHost())
             {
-                var name = "Create" + type + System.Guid.NewGuid().ToString("N");
+                var name = "Create" + type + Guid.NewGuid().ToString("N");
                 var root = type == VersionedObjectType.Project ? host.OpenProject(name) : host.OpenLibrary(name);
                 var businessLogic = TestHost.LoadBusinessLogic(root);
                 TestHost.Connect(businessLogic);
@@ -48,7 +50,12 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
                 var next = (IVersionInformation)TestHost.Execute(businessLogic, "TcGateway.BL.GetNextRevisionId", new object[] { "TcGatewayObject", gatewayObject }).ReturnValue;
                 var revisionCheck = TestHost.Execute(businessLogic, "TcGateway.BL.PreCreateRevisionCheck", new object[] { "ItemId", item.ItemId, "RevisionId", next.RevisionId, "SourceObjectPath", TestHost.StarterFilePath(root) });
                 Assert.Equal(CommandReturnCodes.OK, revisionCheck.ReturnCode);
-                var revision = TestHost.Execute(businessLogic, "TcGateway.BL.CreateRevision", new object[] { "TcGatewayObject", gatewayObject }, root);
+                // The host sends the creation through its command processor to the responsible target.
+                var processor = (ICommandProcessor)TestHost.ContextOf(root).DlcManager.Load("Siemens.Automation.CommonServices.CommandProcessor");
+                var revise = processor.CreateCommand("TcGateway.BL.CreateRevision");
+                revise.Arguments.Add("TcGatewayObject", gatewayObject);
+                revise.CommandObjects.Add(root);
+                var revision = processor.Execute(revise);
                 Assert.Equal(CommandReturnCodes.OK, revision.ReturnCode);
                 Assert.Equal("B", ((IVersionInformation)revision.ReturnValue).RevisionId);
                 TestHost.Execute(businessLogic, "TcGateway.BL.SetExpando", new object[] { "VersionInformation", revision.ReturnValue }, root);
@@ -66,6 +73,24 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
                 var stale = TestHost.Execute(businessLogic, "TcGateway.BL.PreCreateVersionCheck", versionArguments);
                 Assert.Equal(CommandReturnCodes.Undefined, stale.ReturnCode);
                 Assert.Equal(true, stale.ReturnValue);
+            }
+        }
+
+        [Fact]
+        public void CreateItemOfAProjectOutsideAnyTcFolderFailsWithItsOwnError()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "outside" + Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, "Outside.ap1"), "starter of Outside");
+                var root = WorkingContext.OpenProject(folder);
+
+                Assert.Throws<ArgumentOutOfRangeException>(() => TestHost.Execute(TestHost.LoadBusinessLogic(root), "TcGateway.BL.CreateItem",
+                    new object[] { "TcGatewayObject", TestHost.GatewayObject("000001", "A") }, root));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
 

@@ -65,6 +65,8 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
                 browser.CopyTypeVersion(new VersionObject(), host.OpenLibrary("Plain"));
                 Assert.Null(IdentificationData(project).TryGetLinkedObjects(s_UsageRelation, GetLinkedObjectsFlags.FollowCompositions));
 
+                // Attached, hence subscribed, already: one more subscription and one unsubscription.
+                processor.Execute(processor.CreateCommand("TcGateway.BL.LibraryEventSubscription"));
                 Assert.Equal(CommandReturnCodes.Success, processor.Execute(processor.CreateCommand("TcGateway.BL.LibraryEventUnSubscription")).ReturnCode);
                 browser.CopyTypeVersion(new VersionObject(), versionedLibrary);
                 Assert.Null(IdentificationData(project).TryGetLinkedObjects(s_UsageRelation, GetLinkedObjectsFlags.FollowCompositions));

@@ -55,6 +55,11 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
                 var arguments = new object[] { "TcGatewayObject", gatewayObject, "CoreObject", root };
 
                 Assert.Equal(true, TestHost.Execute(businessLogic, "TcGateway.BL.BlValidateCheckOutPreRequisites", arguments).ReturnValue);
+                var other = (ICommandTarget)new WorkingContext("Project").DlcManager.Load(TestHost.BusinessLogicDlc);
+                TestHost.Connect(other, "engineer2", "secret2");
+                TestHost.Execute(other, "TcGateway.BL.CheckOut", new object[] { "TcGatewayObject", gatewayObject });
+                Assert.Equal(false, TestHost.Execute(businessLogic, "TcGateway.BL.BlValidateCheckOutPreRequisites", arguments).ReturnValue);
+                TestHost.Execute(other, "TcGateway.BL.BlCancelCheckOut", new object[] { "TcGatewayObject", gatewayObject });
                 ((CorePersistence)root.Persistence).IsModified = true;
                 Assert.Equal(false, TestHost.Execute(businessLogic, "TcGateway.BL.BlValidateCheckOutPreRequisites", arguments).ReturnValue);
                 ((CorePersistence)root.Persistence).IsModified = false;
@@ -64,9 +69,11 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
         }
 
         [Theory]
-        [InlineData(VersionedObjectType.Project)]
-        [InlineData(VersionedObjectType.Library)]
-        public void FetchedVersionUnzipsIntoTheRevisionFolder(VersionedObjectType type)
+        [InlineData(VersionedObjectType.Project, true)]
+        [InlineData(VersionedObjectType.Project, false)]
+        [InlineData(VersionedObjectType.Library, true)]
+        [InlineData(VersionedObjectType.Library, false)]
+        public void FetchedVersionUnzipsIntoTheRevisionFolder(VersionedObjectType type, bool destinationExists)
         {
             using (var host = new TestHost())
             {
@@ -79,7 +86,11 @@ namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
                 gatewayObject.ArchiveFilePath = Path.Combine(host.CacheLocation, "Download");
 
                 var fetched = (IVersionInformation)TestHost.Execute(businessLogic, "TcGateway.BL.Fetch", new object[] { "TcGatewayObject", gatewayObject }).ReturnValue;
-                var destination = Directory.CreateDirectory(Path.Combine(revisionFolder, "Fetched")).FullName;
+                var destination = Path.Combine(Directory.CreateDirectory(revisionFolder).FullName, "Fetched");
+                if (destinationExists)
+                {
+                    Directory.CreateDirectory(destination);
+                }
                 var unzipped = TestHost.Execute(businessLogic, "TcGateway.BL.BlUnzipArchivedVersion", new object[] { "TcGatewayObject", gatewayObject,
                     "ArchivedFileNameWithExtn", fetched.ArchivedFileName, "UnzipDestinationPath", destination });
 
