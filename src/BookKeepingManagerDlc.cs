@@ -149,7 +149,6 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                 return;
             }
 
-            string id = command.CommandID;
             simpleDescription = new MultiLanguageString("NONE");
             detailedDescription = new MultiLanguageString("NONE");
             tooltipText = new MultiLanguageString("NONE");
@@ -263,7 +262,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             }
 
             var usedTcLibraryDetails = this.GetCopiedLibraryDetails(e.SourcePersistence.LibraryContext.EnvironmentRootObject);
-            var displayName = ((ICoreObjectUtil)new CoreObjectUtil()).GetDisplayName((IBrowsable)e.SourcePersistence.LibraryContext.EnvironmentRootObject);
+            var displayName = new CoreObjectUtil().GetDisplayName((IBrowsable)e.SourcePersistence.LibraryContext.EnvironmentRootObject);
             // A version is recorded only if the source library has an ItemId. Revision may be null
             // when the library has no RevisionId.
             if (usedTcLibraryDetails != null)

@@ -492,8 +492,6 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                 tooltipText = string.Empty;
                 return;
             }
-            var commandID = command.CommandID;
-
             // Every non-null command gets the same placeholder descriptions, whatever its ID.
             simpleDescription = "NONE";
             detailedDescription = "NONE";
@@ -721,7 +719,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             {
                // No ReturnCode is set on success. The caller keeps the one it passed in, Unhandled
                // from Execute, and must look only for HandledWithError.
-               commandResult.ReturnValue =  ((IGatewayLockManager)this).IsCheckOutByDifferentUser(tcGatewayObject); 
+               commandResult.ReturnValue =  IsCheckOutByDifferentUser(tcGatewayObject); 
             }
             catch (AdapterException exception)
             {
@@ -875,7 +873,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             }
             // The core object must provide IWorkingContextProvider. The handler is loaded from the
             // object's own working context, not this DLC's.
-            var externalSystemObjectHandler = (coreObject as IServiceProvider).GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider;
+            var externalSystemObjectHandler = coreObject.GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider;
             var dlcExternalSystemObjectHandler = externalSystemObjectHandler.WorkingContext.DlcManager.Load("Siemens.Automation.TcGateway.BusinessLogic.ExternalSystemObjectHandlerDlc") as IExternalSystemObjectHandler;
             // The identification data is created once on first use. After that the same data is
             // reused for each expando write.
@@ -1073,7 +1071,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         {
             try
             {
-                commandResult.ReturnValue = ((IGatewayLockManager)this).CheckOut(tcGatewayObject);
+                commandResult.ReturnValue = CheckOut(tcGatewayObject);
                 commandResult.ReturnCode = CommandReturnCodes.Handled;
             }
             catch (AdapterException exception)
@@ -1087,7 +1085,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         {
             try
             {
-                commandResult.ReturnValue = ((IGatewayLockManager)this).CheckIn(tcGatewayObject);
+                commandResult.ReturnValue = CheckIn(tcGatewayObject);
                 commandResult.ReturnCode = CommandReturnCodes.Handled;
             }
             catch (AdapterException exception)

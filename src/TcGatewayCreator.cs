@@ -74,7 +74,6 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         /// </summary>
         public virtual CommandResult Create(NameObjectCollection creationParams, IList commandObjects)
         {
-            AdapterException adapterException;
             var commandResult = new CommandResult();
             var sourceTcGatewayObject = creationParams["TcGatewayObject"] as ITcGatewayObject;
             var sourceBrowsable = commandObjects[0] as IBrowsable;
@@ -86,10 +85,8 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             }
             catch (AdapterException ex)
             {
-                adapterException = ex;
                 commandResult.ReturnCode = CommandReturnCodes.RecoverableError;
-                // The cast assumes AdapterException derives from RecoverableException.
-                commandResult.Exception = (RecoverableException)adapterException;
+                commandResult.Exception = ex;
             }
             catch (TcGatewayRecoverableException ex)
             {

@@ -59,7 +59,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             catch (TcGatewayRecoverableException validationException)
             {
                 commandResult.ReturnCode = CommandReturnCodes.RecoverableError;
-                commandResult.Exception = (RecoverableException)validationException;
+                commandResult.Exception = validationException;
                 commandResult.ReturnFeedback = FeedbackService.CreateMessageCell("Siemens.Automation.TcGateway",
                     validationException.FeedBackId, String.Empty, validationException.FeedbackMessageCellParameters);
                 return commandResult;
@@ -84,7 +84,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                 catch(TcGatewayRecoverableException validationException)
                 {
                     commandResult.ReturnCode = CommandReturnCodes.RecoverableError;
-                    commandResult.Exception = (RecoverableException)validationException;
+                    commandResult.Exception = validationException;
                     commandResult.ReturnFeedback = FeedbackService.CreateMessageCell("Siemens.Automation.TcGateway",
                         validationException.FeedBackId, String.Empty, validationException.FeedbackMessageCellParameters);
                     return commandResult;

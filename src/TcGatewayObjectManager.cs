@@ -74,7 +74,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             // Gets the working context through the core object's service provider and loads the
             // bookkeeping DLC by name; the source must be an ICoreObject offering
             // IWorkingContextProvider.
-            IBookKeepingManager bkmDlc = (((ICoreObject)sourceBrowsable as IServiceProvider).GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider)
+            IBookKeepingManager bkmDlc = (((ICoreObject)sourceBrowsable).GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider)
               .WorkingContext.DlcManager.Load("Siemens.Automation.TcGateway.BusinessLogic.BookKeepingManagerDlc") as IBookKeepingManager;
             IEnumerable<IUsedLibraryDetails> usedLibrariesData = bkmDlc.GetUsedTcLibraryDetails();
 

@@ -47,7 +47,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             catch(TcGatewayRecoverableException validationException)
             {
                 commandResult.ReturnCode = CommandReturnCodes.RecoverableError;
-                commandResult.Exception = (RecoverableException)validationException;
+                commandResult.Exception = validationException;
                 commandResult.ReturnFeedback = FeedbackService.CreateMessageCell("Siemens.Automation.TcGateway",
                     validationException.FeedBackId, string.Empty, validationException.FeedbackMessageCellParameters);
                 return commandResult;

@@ -49,7 +49,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             catch (TcGatewayRecoverableException validationException)
             {
                 result.ReturnCode = CommandReturnCodes.RecoverableError;
-                result.Exception = (RecoverableException)validationException;
+                result.Exception = validationException;
                 result.ReturnFeedback = FeedbackService.CreateMessageCell("Siemens.Automation.TcGateway",
                     validationException.FeedBackId, String.Empty, validationException.FeedbackMessageCellParameters);
                 return result;

@@ -256,7 +256,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         {
             byte[] buffer = new byte[4096]; // 4k buffer
             int count;
-            while ((count = source.Read(buffer, 0, 4096)) > 0)
+            while ((count = source.Read(buffer, 0, buffer.Length)) > 0)
             {
                 target.Write(buffer, 0, count);
             }
