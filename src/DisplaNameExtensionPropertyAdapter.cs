@@ -25,7 +25,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             m_CoreObjectId = projectOrlibraryObject.Id.ToString();
         }
 
-        private ICoreObjectUtil CoreObjectUtillity => m_CoreObjectUtil ?? (m_CoreObjectUtil = new CoreObjectUtil());
+        private ICoreObjectUtil CoreObjectUtility => m_CoreObjectUtil ?? (m_CoreObjectUtil = new CoreObjectUtil());
 
         object IServiceProvider.GetService(Type serviceType)
         {
@@ -38,7 +38,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             {
                 // The attribute name is spelled "DisplayNameExtention" and must match the stored
                 // expando key exactly, unlike the property name exposed below.
-                return CoreObjectUtillity.GetExpandoAttributeValue(m_projectOrLibraryObject, "DisplayNameExtention");
+                return CoreObjectUtility.GetExpandoAttributeValue(m_projectOrLibraryObject, "DisplayNameExtention");
             }
             set
             {

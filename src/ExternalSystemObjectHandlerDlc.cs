@@ -186,19 +186,19 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         /// </summary>
         private ICorePersistence GetCurrentPersistence()
         {
-            ICoreContextHandler ichandler = WorkingContext.DlcManager.Load("Siemens.Automation.CommonServices.CoreContextHandler") as ICoreContextHandler;
-            if (ichandler == null)
+            ICoreContextHandler coreContextHandler = WorkingContext.DlcManager.Load("Siemens.Automation.CommonServices.CoreContextHandler") as ICoreContextHandler;
+            if (coreContextHandler == null)
             {
                 return null;
             }
             
             if (WorkingContext.Scope == "Project")
             {
-                return ichandler.CorePersistence.ProjectContext.Persistence;
+                return coreContextHandler.CorePersistence.ProjectContext.Persistence;
             }
             else if (WorkingContext.Scope == "Library")
             {
-                return ichandler.CorePersistence.LibraryContext.Persistence;
+                return coreContextHandler.CorePersistence.LibraryContext.Persistence;
             }
             return null;
         }
@@ -210,24 +210,24 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
 
         private ITypeUsageAttributeset RetrieveTypeUsageAttributeset(ICoreObject tcRootObject, bool createTypeVersionUsageData)
         {
-            ICoreObject LibraryTypeVersionUsageDataObjectCreated = null;
+            ICoreObject libraryTypeVersionUsageDataObject = null;
 
             // Reads the usage data objects whether they are aggregated or composed.
             ICoreObjectCollection libraryTypeVersionUsageDataCollection = tcRootObject.TryGetLinkedObjects("LibraryTypeVersionUsageDataObjects", GetLinkedObjectsFlags.FollowAggregations | GetLinkedObjectsFlags.FollowCompositions);
 
             if (libraryTypeVersionUsageDataCollection == null && createTypeVersionUsageData)
             {
-                LibraryTypeVersionUsageDataObjectCreated = CreateLibraryTypeVersionUsageDataObject(tcRootObject);
+                libraryTypeVersionUsageDataObject = CreateLibraryTypeVersionUsageDataObject(tcRootObject);
             }
             else if (libraryTypeVersionUsageDataCollection != null)
             {
                 // Uses only the first element, in the same way as removal.
-                LibraryTypeVersionUsageDataObjectCreated = libraryTypeVersionUsageDataCollection[0];
+                libraryTypeVersionUsageDataObject = libraryTypeVersionUsageDataCollection[0];
             }
 
-            if (LibraryTypeVersionUsageDataObjectCreated != null)
+            if (libraryTypeVersionUsageDataObject != null)
             {
-                return (ITypeUsageAttributeset)LibraryTypeVersionUsageDataObjectCreated.GetAttributeSet(typeof(ITypeUsageAttributeset));
+                return (ITypeUsageAttributeset)libraryTypeVersionUsageDataObject.GetAttributeSet(typeof(ITypeUsageAttributeset));
             }
             return null;
         }

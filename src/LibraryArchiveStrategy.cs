@@ -54,10 +54,10 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
 
             // The extension comparison is an exact string match against the supplied list,
             // including the leading dot.
-            var magicList = projectManager.GetSupportedLibraryZipExtensions();
+            var supportedExtensions = projectManager.GetSupportedLibraryZipExtensions();
             // Path.GetExtension returns an empty string when the name has no extension. That value
             // is not in the list, so such a name is rejected as unsupported.
-            if (!magicList.Contains(Path.GetExtension(archiveFilename)))
+            if (!supportedExtensions.Contains(Path.GetExtension(archiveFilename)))
             {
                 throw new TcGatewayRecoverableException("UnsupportedArchivedFileExtension");
             }

@@ -51,8 +51,8 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
 
             // This uses the project extension list, so a library archive passed here fails with
             // UnsupportedArchivedFileExtension.
-            var magicList = projectManager.GetSupportedZipExtensions();
-            if (!magicList.Contains(Path.GetExtension(archiveFilename)))
+            var supportedExtensions = projectManager.GetSupportedZipExtensions();
+            if (!supportedExtensions.Contains(Path.GetExtension(archiveFilename)))
             {
                 throw new TcGatewayRecoverableException("UnsupportedArchivedFileExtension");
             }

@@ -10,10 +10,10 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             var commonUtils = new TcGatewayCommonUtils();
             // The adapter DLC name is resolved from the working context and meta info each call,
             // so the active adapter can differ between calls.
-            var adaperDlcInstanceName = commonUtils.GetActiveDlcName("AdapterDlc", workingContext, tcGatewayMetaInfo);
+            var adapterDlcInstanceName = commonUtils.GetActiveDlcName("AdapterDlc", workingContext, tcGatewayMetaInfo);
             // If the loaded DLC is not an IGatewayAdapterProvider, the cast yields null and the
             // next line throws NullReferenceException.
-            var adapterProvider = workingContext.DlcManager.Load(adaperDlcInstanceName) as IGatewayAdapterProvider;
+            var adapterProvider = workingContext.DlcManager.Load(adapterDlcInstanceName) as IGatewayAdapterProvider;
             return adapterProvider.GetGatewayAdapter();
         }
     }

@@ -22,7 +22,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
     /// </summary>
     class TcGatewayBusinessLogicDlc : AbstractDlc, ICommandTarget, ITcGatewayBusinessLogic, IBusinessLogicConnectionHandler, IBusinessLogicObjectManager, IGatewayLockManager, IBusinessLogicLockManager
     {
-        private RepositoryAdapterProvider m_RepositoryAdapter;
+        private RepositoryAdapterProvider m_RepositoryAdapterProvider;
         private ITcGatewayMetaInfo m_TcGatewayMetaInfo;
         private IGatewayAdapter m_GatewayAdapter;
         private IServerDataProvider m_ServerDataProvider;
@@ -65,11 +65,11 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         {
             get
             {
-                if(null == m_RepositoryAdapter)
+                if(null == m_RepositoryAdapterProvider)
                 {
-                    m_RepositoryAdapter = new RepositoryAdapterProvider();
+                    m_RepositoryAdapterProvider = new RepositoryAdapterProvider();
                 }
-                return m_RepositoryAdapter;
+                return m_RepositoryAdapterProvider;
             }
         }
 
@@ -252,16 +252,16 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                     break;
 
                 case "TcGateway.BL.BlUnzipArchivedVersion":
-                    var tcObject1 = command.Arguments["TcGatewayObject"] as ITcGatewayObject;
+                    var tcGatewayObject = command.Arguments["TcGatewayObject"] as ITcGatewayObject;
                     var archivedFileWithExtn = command.Arguments["ArchivedFileNameWithExtn"].ToString();
                     // The archive path comes from the gateway object, and only the file name with
                     // its extension comes from the arguments. For example, ArchiveFilePath
                     // "C:\arch" with "v3.zip" gives "C:\arch\v3.zip".
-                    var archivedFile1 = Path.Combine(tcObject1.ArchiveFilePath, archivedFileWithExtn);
-                    var destinationPath1 = command.Arguments["UnzipDestinationPath"] as String;
+                    var archivedFile = Path.Combine(tcGatewayObject.ArchiveFilePath, archivedFileWithExtn);
+                    var destinationPath = command.Arguments["UnzipDestinationPath"] as String;
                     // The object type is passed so the archive manager can unpack according to the
                     // kind of versioned object.
-                    returnCommandResult = ArchiveManager.Unzip(archivedFile1, destinationPath1, returnCommandResult, tcObject1.Type);
+                    returnCommandResult = ArchiveManager.Unzip(archivedFile, destinationPath, returnCommandResult, tcGatewayObject.Type);
                     break;
 
                 case "TcGateway.BL.BlCancelCheckOut":
@@ -394,7 +394,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         /// </summary>
         private CommandResult GetValuesOfMappedProperties(ITcGatewayObject tcGatewayObject)
         {
-            var getGetValuesOfMappedPropertiesCommandResult = new CommandResult();
+            var commandResult = new CommandResult();
             try
             {
                 // Initialize with a new list to override the additional properties, if any, accessed from the cache
@@ -426,14 +426,14 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
                     }
                 }
 
-                getGetValuesOfMappedPropertiesCommandResult.ReturnValue = ServerDataProvider.GetValuesOfMappedProperties(tcGatewayObject);
-                getGetValuesOfMappedPropertiesCommandResult.ReturnCode = CommandReturnCodes.Handled;
+                commandResult.ReturnValue = ServerDataProvider.GetValuesOfMappedProperties(tcGatewayObject);
+                commandResult.ReturnCode = CommandReturnCodes.Handled;
             }
             catch (AdapterException exception)
             {
-                SetExceptionStatusInCommandResult(exception, ref getGetValuesOfMappedPropertiesCommandResult);
+                SetExceptionStatusInCommandResult(exception, ref commandResult);
             }
-            return getGetValuesOfMappedPropertiesCommandResult;
+            return commandResult;
         }
 
         /// <summary>
@@ -873,19 +873,19 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             }
             // The core object must provide IWorkingContextProvider. The handler is loaded from the
             // object's own working context, not this DLC's.
-            var externalSystemObjectHandler = coreObject.GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider;
-            var dlcExternalSystemObjectHandler = externalSystemObjectHandler.WorkingContext.DlcManager.Load("Siemens.Automation.TcGateway.BusinessLogic.ExternalSystemObjectHandlerDlc") as IExternalSystemObjectHandler;
+            var workingContextProvider = coreObject.GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider;
+            var externalSystemObjectHandler = workingContextProvider.WorkingContext.DlcManager.Load("Siemens.Automation.TcGateway.BusinessLogic.ExternalSystemObjectHandlerDlc") as IExternalSystemObjectHandler;
             // The identification data is created once on first use. After that the same data is
             // reused for each expando write.
-            if (dlcExternalSystemObjectHandler != null && dlcExternalSystemObjectHandler.ExternalIdentificationData == null)
+            if (externalSystemObjectHandler != null && externalSystemObjectHandler.ExternalIdentificationData == null)
             {
-                dlcExternalSystemObjectHandler.CreateExternalIdentifcationData(false);
+                externalSystemObjectHandler.CreateExternalIdentifcationData(false);
             }
             // If the handler DLC cannot be loaded, nothing is written, yet the command still
             // reports Handled with true.
-            if (dlcExternalSystemObjectHandler != null)
+            if (externalSystemObjectHandler != null)
             {
-                m_CoreObjectUtil.SetVersionInformationToExpando(coreObject, versionInformation, dlcExternalSystemObjectHandler.ExternalIdentificationData);
+                m_CoreObjectUtil.SetVersionInformationToExpando(coreObject, versionInformation, externalSystemObjectHandler.ExternalIdentificationData);
             }
             commandResult.ReturnValue = true;
             commandResult.ReturnCode = CommandReturnCodes.Handled;

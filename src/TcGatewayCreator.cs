@@ -25,7 +25,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         private TcGatewayModelObjectType m_ObjectType;
         private IFeedbackService m_FeedbackService;
 		
-        #region Propreties
+        #region Properties
         
 		public abstract CommandResult PreCreationCheck(NameObjectCollection preCreationCheckParams);
         public abstract CommandResult PreCreationOperation(NameObjectCollection preCreationParams);

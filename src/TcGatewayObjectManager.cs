@@ -21,7 +21,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         }
 
 
-        #region IObjectManager Members
+        #region IBusinessLogicObjectManager Members
         /// <summary>
         /// A null object returns null without calling the adapter, so callers must handle a null
         /// result.
@@ -74,9 +74,9 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             // Gets the working context through the core object's service provider and loads the
             // bookkeeping DLC by name; the source must be an ICoreObject offering
             // IWorkingContextProvider.
-            IBookKeepingManager bkmDlc = (((ICoreObject)sourceBrowsable).GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider)
+            IBookKeepingManager bookKeepingManager = (((ICoreObject)sourceBrowsable).GetService(typeof(IWorkingContextProvider)) as IWorkingContextProvider)
               .WorkingContext.DlcManager.Load("Siemens.Automation.TcGateway.BusinessLogic.BookKeepingManagerDlc") as IBookKeepingManager;
-            IEnumerable<IUsedLibraryDetails> usedLibrariesData = bkmDlc.GetUsedTcLibraryDetails();
+            IEnumerable<IUsedLibraryDetails> usedLibrariesData = bookKeepingManager.GetUsedTcLibraryDetails();
 
             foreach (IUsedLibraryDetails libraryData in usedLibrariesData)
             {

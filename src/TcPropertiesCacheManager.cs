@@ -74,11 +74,11 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             // Creates instance of m_TypeAndSubTypes.
             m_TypeAndSubTypes = new Dictionary<VersionedObjectType, Dictionary<string, string>>();
             // Cashes all the subtypes to the cache.
-            foreach (VersionedObjectType versitingObject in Enum.GetValues(typeof(VersionedObjectType)))
+            foreach (VersionedObjectType versionedObjectType in Enum.GetValues(typeof(VersionedObjectType)))
             {
                 // Every enum value other than Project is looked up as a library subtype, so a new
                 // enum member would silently receive the library subtypes.
-                m_TypeAndSubTypes.Add(versitingObject, m_ServerDataProvider.GetTypeAndSubtypes(versitingObject == VersionedObjectType.Project ? "T4TiaProject" : "T4TiaLibrary"));
+                m_TypeAndSubTypes.Add(versionedObjectType, m_ServerDataProvider.GetTypeAndSubtypes(versionedObjectType == VersionedObjectType.Project ? "T4TiaProject" : "T4TiaLibrary"));
             }
         }
 

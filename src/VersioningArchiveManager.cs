@@ -109,7 +109,7 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
             }
             finally
             {
-                // Delete the GUID folder under TC project folder
+                // Delete the random number folder under the TC folder
                 if (!string.IsNullOrEmpty(destinationPath))
                 {
                     DirectoryInfo directoryInfo = new DirectoryInfo(destinationPath);
@@ -180,11 +180,11 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
 
             return archiveStrategy;
         }
-        private void MoveArchivedFile(string guidFolderPath, string tempZipFileExportPath)
+        private void MoveArchivedFile(string numberFolderPath, string tempZipFileExportPath)
         {
-            if (Directory.GetFiles(guidFolderPath).Length != 0)
+            if (Directory.GetFiles(numberFolderPath).Length != 0)
             {
-                File.Move(Directory.GetFiles(guidFolderPath)[0], tempZipFileExportPath);
+                File.Move(Directory.GetFiles(numberFolderPath)[0], tempZipFileExportPath);
             }
         }
 
@@ -196,14 +196,14 @@ namespace Siemens.Automation.TcGateway.BusinessLogic
         private string CreateTemporaryExportPath(string tempProjectPath, string libraryName)
         {
             Random rand = new Random();
-            string guidFolderPath = Path.Combine(Path.Combine(tempProjectPath.Substring(0, tempProjectPath.LastIndexOf("TC", StringComparison.Ordinal)), "TC"), rand.Next(1000).ToString());
-            string tempZipFileExportPath = Path.Combine(guidFolderPath, libraryName);
+            string numberFolderPath = Path.Combine(Path.Combine(tempProjectPath.Substring(0, tempProjectPath.LastIndexOf("TC", StringComparison.Ordinal)), "TC"), rand.Next(1000).ToString());
+            string tempZipFileExportPath = Path.Combine(numberFolderPath, libraryName);
             // The loop draws again until the number folder does not exist. If all 1000 numbers are
             // taken, it never ends.
-            while (Directory.Exists(guidFolderPath))
+            while (Directory.Exists(numberFolderPath))
             {
-                guidFolderPath = Path.Combine(Path.Combine(tempProjectPath.Substring(0, tempProjectPath.LastIndexOf("TC", StringComparison.Ordinal)), "TC"), rand.Next(1000).ToString());
-                tempZipFileExportPath = Path.Combine(guidFolderPath, libraryName);
+                numberFolderPath = Path.Combine(Path.Combine(tempProjectPath.Substring(0, tempProjectPath.LastIndexOf("TC", StringComparison.Ordinal)), "TC"), rand.Next(1000).ToString());
+                tempZipFileExportPath = Path.Combine(numberFolderPath, libraryName);
             }
 
             // The returned path is created as a directory, and its parent is the number folder.
