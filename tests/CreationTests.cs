@@ -10,7 +10,7 @@ using Xunit;
 namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
 {
     /// <summary>
-    /// Jobs 5, 6 and 7: item, revision and version created from a project or a global library.
+    /// Item, revision and version created from a project or a global library.
     /// </summary>
     public class CreationTests
     {

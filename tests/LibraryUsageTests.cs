@@ -8,7 +8,7 @@ using Xunit;
 namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
 {
     /// <summary>
-    /// Job 11: library type versions used by a versioned project, recorded and sent to the server.
+    /// Library type versions used by a versioned project, recorded and sent to the server.
     /// </summary>
     public class LibraryUsageTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
 {
     /// <summary>
-    /// Jobs 8 and 9: check-out and check-in between two users; fetch and unzip of a version.
+    /// Check-out and check-in between two users; fetch and unzip of a version.
     /// </summary>
     public class LockAndFetchTests
     {

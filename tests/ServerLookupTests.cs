@@ -8,7 +8,7 @@ using Xunit;
 namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
 {
     /// <summary>
-    /// Jobs 2, 3 and 4: server look-ups, search, properties and types after a connect.
+    /// Server look-ups, search, properties and types after a connect.
     /// </summary>
     public class ServerLookupTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace Siemens.Automation.TcGateway.BusinessLogic.Tests
 {
     /// <summary>
-    /// Job 10: version information written onto projects and read back through the property adapters.
+    /// Version information written onto projects and read back through the property adapters.
     /// </summary>
     public class VersionInformationTests
     {
